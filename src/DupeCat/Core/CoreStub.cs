@@ -1,0 +1,9 @@
+namespace DupeCat.Core
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    public class CoreStub
+    {
+    }
+}

@@ -1,0 +1,12 @@
+namespace Newtonsoft.Json
+{
+    /// <summary>
+    /// Default is 0, the zero value; ordinals follow declaration order.
+    /// </summary>
+    public enum MetadataPropertyHandling
+    {
+        Default,
+        ReadAhead,
+        Ignore
+    }
+}

@@ -1,0 +1,13 @@
+namespace Newtonsoft.Json
+{
+    /// <summary>
+    /// Default is 0, the zero value; ordinals follow declaration order.
+    /// </summary>
+    public enum Required
+    {
+        Default,
+        AllowNull,
+        Always,
+        DisallowNull
+    }
+}
