@@ -4,7 +4,7 @@
 set -e
 here="$(cd "$(dirname "$0")" && pwd)"
 gcc -shared -fPIC -O2 -o "$here/stubs/libkernel32.so" "$here/stubs/kernel32.c"
-dotnet build "$here/src/DupeCat.csproj" -c Release -nologo -v q >&2
+dotnet build "$here/src/DupeCat.csproj" -c Release -nologo -v q -clp:ErrorsOnly >&2
 export PATH="$here/stubs/bin:$PATH" LD_PRELOAD="$here/stubs/libkernel32.so"
 exe="$here/src/bin/Release/net48/DupeCat.exe"
 if [ -n "$DISPLAY" ]; then exec mono "$exe" "$@"; else exec xvfb-run -a mono "$exe" "$@"; fi
