@@ -20,7 +20,7 @@ static int cpu_has(const char *key, const char *word)
     char line[8192];
     int found = 0;
     if (!f) return 0;
-    while (!found && fgets(line, sizeof line, f)) {
+    while (fgets(line, sizeof line, f)) {
         char *colon = strchr(line, ':');
         if (strncmp(line, key, strlen(key)) != 0 || !colon) continue;
         for (char *tok = strtok(colon + 1, " \t\n"); tok; tok = strtok(NULL, " \t\n"))

@@ -45,8 +45,11 @@ namespace DupeCat.Core
                     linkTarget = Path.Combine(destinationFolder, canonical.FileName);
                     JoinOperation move = Perform(ops, "MOVE", oldPath, linkTarget, dryRun, progress,
                         () => File.Move(oldPath, linkTarget));
-                    if (!dryRun && !move.Success) continue;
-                    if (!dryRun) canonical.FullPath = linkTarget;
+                    if (!dryRun)
+                    {
+                        if (!move.Success) continue;
+                        canonical.FullPath = linkTarget;
+                    }
                     Perform(ops, "HARDLINK", oldPath, linkTarget, dryRun, progress,
                         () => CreateHardLink(oldPath, linkTarget));
                 }
