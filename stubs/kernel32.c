@@ -36,11 +36,11 @@ int IsProcessorFeaturePresent(uint32_t feature)
     switch (feature) {
     case 10: return cpu_has("flags", "sse2");
     case 13: return cpu_has("flags", "pni");
-    case 17: return cpu_has("flags", "xsave");
     case 30: return cpu_has("Features", "aes");
     case 36: return cpu_has("flags", "ssse3");
     case 37: return cpu_has("flags", "sse4_1");
     case 38: return cpu_has("flags", "sse4_2");
+    case 39: return cpu_has("flags", "avx");
     case 40: return cpu_has("flags", "avx2");
     case 41: return cpu_has("flags", "avx512f");
     default: return 0;

@@ -66,7 +66,7 @@ namespace DupeCat
         private const uint FeatureSsse3  = 36;
         private const uint FeatureSse41  = 37;
         private const uint FeatureSse42  = 38;
-        private const uint FeatureAvx    = 17;
+        private const uint FeatureAvx    = 39;
         private const uint FeatureAvx2   = 40;
         private const uint FeatureAvx512 = 41;
         private const uint FeatureShaAes = 30;
@@ -571,16 +571,16 @@ namespace DupeCat
             // Open progress dialog
 		    ScanProgressForm progressForm = new ScanProgressForm(scanner);
 			
-			// All result handling happens when the progress dialog closes, on the UI thread; the
-			// scan task writes result and scanError, and this handler reads them only after
-			// waiting for it.
-			progressForm.FormClosed += (s, e) =>
+			// All result handling happens when the scan task has ended, on the UI thread, even if
+			// the progress dialog was closed earlier; the scan task writes result and scanError,
+			// and this handler reads them only after it.
+			scanTask.ContinueWith(t =>
 			{
 				// Ensure background task completes and collects final memory
 				try { scanTask.Wait(500); } catch { }
 
 				// The scanning flag is cleared here rather than in the task, so a new scan cannot
-				// start until the dialog has closed.
+				// start until the scan has ended.
 				_scanning = false;
 				SetScanUiState(false);
 
@@ -597,7 +597,7 @@ namespace DupeCat
 					UpdateStatusBar();
 				}
 				progressForm.Dispose();
-			};
+			}, TaskScheduler.FromCurrentSynchronizationContext());
 
             progressForm.Show(this);
         }
@@ -779,7 +779,7 @@ namespace DupeCat
             foreach (JoinEngine.JoinOperation op in ops) if (op.Success) doneCount++;
 
             // Clean survivors
-            foreach(DuplicateGroup sg in sel) _groups.Remove(sg);
+            foreach(DuplicateGroup sg in sel) if (sg.Files.Count < 2) _groups.Remove(sg);
             RefreshGroupList();
             UpdateStatusBar();
             MessageBox.Show($"Successfully processed {doneCount} duplicate copies.", "Deep Remove Complete", MessageBoxButtons.OK, MessageBoxIcon.Information);

@@ -1,7 +1,11 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using DupeCat.Core;
+using DupeCat.Forms;
 using Xunit;
 
 namespace DupeCat.Tests
@@ -167,6 +171,36 @@ namespace DupeCat.Tests
                 Assert.All(ops, o => Assert.False(o.Success));
                 Assert.All(group.Duplicates, f => Assert.Equal("content", File.ReadAllText(f.FullPath)));
                 Assert.Equal(new System.ComponentModel.Win32Exception(2).Message, ops[0].ErrorMessage);
+            }
+        }
+
+        [Fact]
+        public void ExecuteAsksForTheDestinationWhenMoveAndHardlinkIsChosenAfterASafePreview()
+        {
+            using (var dir = new TempFolder())
+            using (var form = new JoinOptionsForm(new List<DuplicateGroup> { MakeGroup(dir) }))
+            using (var answerer = new Timer { Interval = 50 })
+            {
+                // Every message box is answered Yes, and its caption kept.
+                var captions = new List<string>();
+                answerer.Tick += (s, e) =>
+                {
+                    foreach (Form box in Application.OpenForms.Cast<Form>().ToList())
+                    {
+                        captions.Add(box.Text);
+                        box.DialogResult = DialogResult.Yes;
+                    }
+                };
+                answerer.Start();
+                Action<string> click = name => typeof(JoinOptionsForm).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+
+                click("OnDryRun");
+                ((RadioButton)typeof(JoinOptionsForm).GetField("_rbHardlink", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).Checked = true;
+                click("OnExecute");
+
+                Assert.Equal(new[] { "Missing Destination" }, captions);
+                Assert.False(form.WasExecuted);
+                Assert.Equal(3, Directory.GetFiles(dir.Path).Length);
             }
         }
     }

@@ -74,7 +74,8 @@ namespace DupeCat.Filesystem
                     try { fenum = files.GetEnumerator(); }
                     catch { }
 
-                    if (fenum != null)
+                    // Disposed also when the caller stops iterating early.
+                    if (fenum != null) using (fenum)
                     {
                         while (true)
                         {
@@ -87,9 +88,6 @@ namespace DupeCat.Filesystem
                             var entry = BuildEntry(fenum.Current, options);
                             if (entry != null) yield return entry;
                         }
-                        // Not reached if the caller stops iterating early; that path leaves the
-                        // enumerator undisposed.
-                        fenum.Dispose();
                     }
                 }
 

@@ -249,10 +249,16 @@ namespace DupeCat.Forms
         /// </summary>
         private void OnExecute(object sender, EventArgs e)
         {
-            // Mode and destination are read again here rather than taken from the preview, so
-            // changes made after the dry run apply.
+            // Mode and destination are read and checked again here rather than taken from the
+            // preview, so changes made after the dry run apply.
             string dest = _rbHardlink.Checked ? _txtDest.Text : null;
             var mode    = CurrentMode();
+            if (_rbHardlink.Checked && string.IsNullOrEmpty(dest))
+            {
+                MessageBox.Show("Please choose a destination folder for Move+Hardlink mode.",
+                    "Missing Destination", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                return;
+            }
 
             var confirm = MessageBox.Show(
                 string.Format("Execute {0} operations in {1} mode?\n\n{2}",

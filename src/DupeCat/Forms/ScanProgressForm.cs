@@ -7,7 +7,7 @@ namespace DupeCat.Forms
 {
     /// <summary>
     /// Modeless window that follows a running scan and closes itself once the scan has ended;
-    /// the owner takes the result in its FormClosed handler.
+    /// the owner takes the result once the scan task has ended.
     /// </summary>
     public class ScanProgressForm : Form
     {
