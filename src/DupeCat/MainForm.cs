@@ -576,9 +576,6 @@ namespace DupeCat
 			// and this handler reads them only after it.
 			scanTask.ContinueWith(t =>
 			{
-				// Ensure background task completes and collects final memory
-				try { scanTask.Wait(500); } catch { }
-
 				// The scanning flag is cleared here rather than in the task, so a new scan cannot
 				// start until the scan has ended.
 				_scanning = false;
